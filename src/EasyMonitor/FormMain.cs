@@ -120,6 +120,11 @@ namespace EasyMonitor
 
         private FormSniffer _formSniffer;
 
+        /// <summary>
+        /// Mono's SerialPort raises no DataReceived: there the port is polled on the UI thread
+        /// </summary>
+        private System.Windows.Forms.Timer timerMonoPoll;
+
         public FormMain(bool bShowSniffer)
 		{
 			//
@@ -149,6 +154,22 @@ namespace EasyMonitor
 
             // Byte 0 marks that no manufacturer is synchronized yet.
             this.labelManuSyn.Tag = (byte)0; // Manu == 0
+
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                SerialDataReceivedEventArgs chars = (SerialDataReceivedEventArgs)Activator.CreateInstance(typeof(SerialDataReceivedEventArgs),
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { SerialData.Chars }, null);
+                timerMonoPoll = new System.Windows.Forms.Timer(this.components);
+                timerMonoPoll.Interval = 5;
+                timerMonoPoll.Tick += delegate
+                {
+                    if (serialPort.IsOpen && serialPort.BytesToRead > 0)
+                    {
+                        serialPort_DataReceived(serialPort, chars);
+                    }
+                };
+                timerMonoPoll.Start();
+            }
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 using System.Threading;
-using Smi;
+using EasyMonitor.Smi;
 using System.Windows.Forms;
 
 namespace EasyMonitor

@@ -5,7 +5,7 @@ using System.Data;
 using System.Threading;
 using System.Collections.Specialized;
 
-namespace Smi
+namespace EasyMonitor.Smi
 {
 	/* Kapselt die Sende- und Empfangstelegramme mit verschiedenen Kommandos
 	 * */

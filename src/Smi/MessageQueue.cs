@@ -3,7 +3,7 @@ using System.Collections;
 using System.Text;
 using System.IO.Ports;
 
-namespace Smi {
+namespace EasyMonitor.Smi {
 internal class MessageQueue {
     private Queue queue = new Queue(10);
 
