@@ -1,0 +1,167 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace EasyMonitor.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartListsManufacturersAndLoadsParameterFiles()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
+                {
+                    ControlManufacturer cm = w.Get<ControlManufacturer>("controlManufacturer");
+                    Assert.Equal(new[] { "Alle Hersteller", "Hersteller 1", "Hersteller 2", "Hersteller 3", "Hersteller 4" },
+                        cm.Controls.Cast<Control>().Select(c => c.Text).ToArray());
+                    Assert.Equal(0, cm.Selection);
+                    SMIData data = w.Get<SMIData>("smiData");
+                    Assert.Equal(7, data.Params.Select("Manu=2").Length);
+                    Assert.EndsWith("Parameter2.csv", w.Get<string[]>("saParamFiles")[2]);
+                }
+            });
+        }
+    }
+
+    public class DriveTests
+    {
+        [Fact]
+        public void DriveOneSlaveAndGroup()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow("2:1:0x00012345:1", "2:1:0x00054321:2"))
+                {
+                    w.Select(0, 1);
+                    w.Click("btnUp");
+                    w.WaitIdle();
+                    w.Select(0, 1, 2);
+                    w.Get<TextBox>("tbDownDegree").Text = "90";
+                    w.Click("btnDownStep");
+                    w.WaitIdle();
+                    Assert.Equal(new[] {
+                        "Slave 1 [Angeschaltet] | ACK",
+                        "Alle Hersteller  [GR_KEY (1,2)] [Abgeschaltet (2d)] | ACK" }, w.Log);
+                }
+            });
+        }
+
+        [Fact]
+        public void CommandToEmptyAddressTimesOut()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
+                {
+                    w.Select(0, 5);
+                    w.Click("btnStop");
+                    w.WaitIdle();
+                    Assert.Equal("Slave 5 [STOP] | Timeout", w.Log[0]);
+                }
+            });
+        }
+
+        [Fact]
+        public void WrongDegreeInputIsRefused()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
+                {
+                    bool shown = false;
+                    Ui.OnDialog(Properties.Resources.WrongInput, f => shown = true);
+                    TextBox tb = w.Get<TextBox>("tbUpDegree");
+                    tb.Text = "512";
+                    System.ComponentModel.CancelEventArgs e = new System.ComponentModel.CancelEventArgs();
+                    Ui.Call(w.Form, "Validate_Degree", tb, e);
+                    Assert.True(e.Cancel);
+                    Assert.True(shown);
+                    tb.Text = "90";
+                }
+            });
+        }
+
+        [Fact]
+        public void StorePos1StoresThePositionRead()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
+                {
+                    w.Select(0, 1);
+                    w.Click("btnGotoPos");
+                    w.WaitIdle();
+                    w.Click("btnPos1Store");
+                    w.WaitIdle();
+                    Assert.Equal(new[] {
+                        "Slave 1 [%POS_W (7fff)] | ACK",
+                        "Slave 1 [%POS_R] | STX [%POS_R (7fff)]",
+                        "Slave 1 [POS1_W (7fff)] | ACK" }, w.Log);
+                }
+            });
+        }
+
+        [Fact]
+        public void DiagnosisShowsMotorOffAndOn()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
+                {
+                    w.Select(0, 1);
+                    w.Click("btnDiag");
+                    w.WaitIdle();
+                    Assert.Equal(Properties.Resources.MotorsOneDown, w.Get<TextBox>("tbDiagAnswer").Text);
+                    w.Click("btnUp");
+                    w.Click("btnDiag");
+                    w.WaitIdle();
+                    Assert.Equal(Properties.Resources.MotorsOneUp, w.Get<TextBox>("tbDiagAnswer").Text);
+                    Assert.Equal("Slave 1 [DIAG_ALL] | ACK ACK NACK NACK ACK ", w.Log[0]);
+                }
+            });
+        }
+
+        [Fact]
+        public void CyclicPositionReadShowsPercent()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
+                {
+                    w.Select(0, 1);
+                    w.Get<TextBox>("tbTargetPos").Text = "25";
+                    w.Click("btnGotoPos");
+                    w.WaitIdle();
+                    w.Get<CheckBox>("checkBoxGetPos").Checked = true;
+                    TextBox tb = w.Get<TextBox>("tbReqPosition");
+                    Ui.PumpUntil(() => tb.Text.Length > 0, 3000);
+                    Assert.Equal(25.0F.ToString("N2"), tb.Text);
+                }
+            });
+        }
+
+        [Fact]
+        public void SnifferListsEachExchange()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow(true, "2:1:0x00012345:1"))
+                {
+                    Assert.True(w.Get<MenuItem>("menuItemSniffer").Visible);
+                    w.Get<MenuItem>("menuItemSniffer").PerformClick();
+                    FormSniffer sniffer = w.Get<FormSniffer>("_formSniffer");
+                    DataSetSniffer.LogDataTable log = Ui.Get<DataSetSniffer>(sniffer, "dataSetSniffer").Log;
+                    w.Select(0, 1);
+                    w.Click("btnUp");
+                    w.WaitIdle();
+                    Ui.PumpUntil(() => log.Rows.Count > 0);
+                    Assert.Equal(new object[] { "51 01 AE ", "18 ", "Slave 1 [Angeschaltet]", "ACK " },
+                        new[] { log.Rows[0]["RawMsg"], log.Rows[0]["RawAnswer"], log.Rows[0]["Message"], log.Rows[0]["Answer"] });
+                }
+            });
+        }
+    }
+}
