@@ -169,6 +169,19 @@ namespace EasyMonitor
                     }
                 };
                 timerMonoPoll.Start();
+
+                // Mono's DataGrid misses rows that come into a list that was empty: have it rebuild its rows
+                foreach (DataView dv in new DataView[] { dataViewParams, dataViewAddr })
+                {
+                    DataView view = dv;
+                    view.ListChanged += delegate(object sender, ListChangedEventArgs e)
+                    {
+                        if (IsHandleCreated && (e.ListChangedType == ListChangedType.Reset || e.ListChangedType == ListChangedType.ItemAdded))
+                        {
+                            BeginInvoke((MethodInvoker)delegate { ((CurrencyManager)BindingContext[view]).Refresh(); });
+                        }
+                    };
+                }
             }
         }
 

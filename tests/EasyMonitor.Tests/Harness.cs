@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -93,7 +94,8 @@ namespace EasyMonitor.Tests
         {
             try
             {
-                return o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
+                return o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                    .First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
             }
             catch (TargetInvocationException e)
             {
