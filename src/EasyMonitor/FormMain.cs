@@ -3018,8 +3018,67 @@ namespace EasyMonitor
             msgQueue.Add(msg, this.EvalAnswerSearchID, sid);
 		}
 
+		/// <summary>
+		/// Nächste zu druckende Zeile der Adresskonfiguration
+		/// </summary>
+		private int nPrintRow;
+
 		private void btnPrintAddrConfig_Click(object sender, EventArgs e)
 		{
+			// Drucker wählen und drucken
+			PrintDialog dlg = new PrintDialog();
+			dlg.Document = CreateAddrConfigDocument();
+			if (dlg.ShowDialog() == DialogResult.OK)
+			{
+				try
+				{
+					dlg.Document.Print();
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(this, ex.Message);
+				}
+			}
+		}
+
+		private System.Drawing.Printing.PrintDocument CreateAddrConfigDocument()
+		{
+			System.Drawing.Printing.PrintDocument doc = new System.Drawing.Printing.PrintDocument();
+			doc.DocumentName = Text;
+			doc.BeginPrint += delegate { nPrintRow = 0; };
+			doc.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(this.printAddrConfig_PrintPage);
+			return doc;
+		}
+
+		/// <summary>
+		/// Eine Seite der Adresskonfiguration: Überschrift, dann die Zeilen wie in der CSV-Datei
+		/// </summary>
+		private void printAddrConfig_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
+		{
+			Font font = lvLog.Font;
+			float fLine = font.GetHeight(e.Graphics);
+			float y = e.MarginBounds.Top;
+			e.Graphics.DrawString("ID;" + Properties.Resources.Manu + ";Typ;Slave;Kommentar", font, Brushes.Black, e.MarginBounds.Left, y);
+			for (y += fLine; nPrintRow < dataViewAddr.Count && y + fLine <= e.MarginBounds.Bottom; y += fLine, nPrintRow++)
+			{
+				e.Graphics.DrawString(AddrConfigLine((SMIData.AddrRow)dataViewAddr[nPrintRow].Row), font, Brushes.Black, e.MarginBounds.Left, y);
+			}
+			e.HasMorePages = nPrintRow < dataViewAddr.Count;
+		}
+
+		/// <summary>
+		/// Zeile der Adresskonfiguration: ID (hex);Hersteller;Typ;Slave;Kommentar
+		/// </summary>
+		private static string AddrConfigLine(SMIData.AddrRow ar)
+		{
+			string strID = Convert.ToString(ar.ID , 16).PadLeft( 8, '0');
+			StringBuilder builder = new StringBuilder(strID);
+			builder.Append( 'h').Append(';');
+			builder.Append(ar.Manu).Append(';');
+			builder.Append(ar.Type).Append(';');
+			builder.Append(ar.Slave).Append(';');
+			builder.Append(ar.Comment);
+			return builder.ToString();
 		}
 
 		private void btnSaveAddrConfig_Click(object sender, EventArgs e)
@@ -3035,15 +3094,7 @@ namespace EasyMonitor
 					StreamWriter writer = new StreamWriter(dlg.FileName, false, Encoding.Default);
                     foreach (DataRowView dr in dataViewAddr)
                     {
-                    	SMIData.AddrRow ar = (SMIData.AddrRow)dr.Row;
-						string strID = Convert.ToString(ar.ID , 16).PadLeft( 8, '0');
-						StringBuilder builder = new StringBuilder(strID);
-                        builder.Append( 'h').Append(';');
-						builder.Append(ar.Manu).Append(';');
-						builder.Append(ar.Type).Append(';');
-						builder.Append(ar.Slave).Append(';');
-						builder.Append(ar.Comment);
-						writer.WriteLine(builder.ToString());
+						writer.WriteLine(AddrConfigLine((SMIData.AddrRow)dr.Row));
                     }
 					writer.Close();
 				}

@@ -24,6 +24,42 @@ namespace EasyMonitor.Tests
                 }
             });
         }
+
+        [Fact]
+        public void OptionsOpensAndSavesTheChosenPort()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
+                using (Bus other = new Bus("3:1:0x00000001:1"))
+                {
+                    Ui.OnDialog("Optionen", f => { ((FormOptions)f).Port = other.Port; f.DialogResult = DialogResult.OK; });
+                    w.Get<MenuItem>("menuItemOptions").PerformClick();
+                    Assert.Equal(other.Port, w.Get<StatusBarPanel>("sBarPanelPort").Text);
+                    Assert.Equal(other.Port, w.Get<System.IO.Ports.SerialPort>("serialPort").PortName);
+                    Assert.Equal(other.Port, Properties.Settings.Default.ComPort);
+                }
+            });
+        }
+
+        [Fact]
+        public void AboutShowsNameAndVersion()
+        {
+            Ui.Run(() =>
+            {
+                using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
+                {
+                    string text = null;
+                    Ui.OnDialog("Info", f =>
+                    {
+                        text = String.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text));
+                        f.DialogResult = DialogResult.OK;
+                    });
+                    w.Get<MenuItem>("menuItemAbout").PerformClick();
+                    Assert.Equal("EasyMonitor Version 2.0.0.0 OK", text);
+                }
+            });
+        }
     }
 
     public class DriveTests
@@ -72,7 +108,7 @@ namespace EasyMonitor.Tests
                 using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
                 {
                     bool shown = false;
-                    Ui.OnDialog(Properties.Resources.WrongInput, f => shown = true);
+                    Ui.OnDialog(Properties.Resources.WrongInput, f => { shown = true; f.DialogResult = DialogResult.OK; });
                     TextBox tb = w.Get<TextBox>("tbUpDegree");
                     tb.Text = "512";
                     System.ComponentModel.CancelEventArgs e = new System.ComponentModel.CancelEventArgs();

@@ -63,7 +63,7 @@ namespace EasyMonitor.Tests
             PumpUntil(() => sw.ElapsedMilliseconds >= ms, ms + 1000);
         }
 
-        /// <summary>Answers the next modal window with the given title: calls answer on it and closes it.</summary>
+        /// <summary>Answers the next modal window with the given title: answer acts on it and closes it.</summary>
         public static void OnDialog(string title, Action<Form> answer)
         {
             System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
@@ -77,12 +77,21 @@ namespace EasyMonitor.Tests
                         t.Stop();
                         t.Dispose();
                         answer(f);
-                        f.DialogResult = DialogResult.OK;
                         return;
                     }
                 }
             };
             t.Start();
+        }
+
+        /// <summary>Answers the next file dialog with the path, as a user types it and presses Save or Open.</summary>
+        public static void OnFileDialog(string title, string path)
+        {
+            OnDialog(title, f =>
+            {
+                f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                ((Button)f.AcceptButton).PerformClick();
+            });
         }
 
         public static T Get<T>(object o, string name)
