@@ -190,12 +190,19 @@ namespace EasyMonitor.Tests
                     w.Get<MenuItem>("menuItemSniffer").PerformClick();
                     FormSniffer sniffer = w.Get<FormSniffer>("_formSniffer");
                     DataSetSniffer.LogDataTable log = Ui.Get<DataSetSniffer>(sniffer, "dataSetSniffer").Log;
+                    string file = System.IO.Path.GetTempFileName();
+                    Properties.Settings.Default.LogFile = file;
+                    ToolStripSplitButton logging = Ui.Get<ToolStripSplitButton>(sniffer, "toolStripSplitButtonLog");
+                    logging.PerformButtonClick();
                     w.Select(0, 1);
                     w.Click("btnUp");
                     w.WaitIdle();
                     Ui.PumpUntil(() => log.Rows.Count > 0);
                     Assert.Equal(new object[] { "51 01 AE ", "18 ", "Slave 1 [Angeschaltet]", "ACK " },
                         new[] { log.Rows[0]["RawMsg"], log.Rows[0]["RawAnswer"], log.Rows[0]["Message"], log.Rows[0]["Answer"] });
+                    logging.PerformButtonClick();
+                    Assert.False(Properties.Settings.Default.Logging);
+                    Assert.EndsWith(";51 01 AE ;18 ;Slave 1 [Angeschaltet];ACK ", System.IO.File.ReadAllText(file).TrimEnd('\r', '\n'));
                 }
             });
         }
