@@ -120,11 +120,6 @@ namespace EasyMonitor
 
         private FormSniffer _formSniffer;
 
-        /// <summary>
-        /// Mono's SerialPort raises no DataReceived: there the port is polled on the UI thread
-        /// </summary>
-        private System.Windows.Forms.Timer timerMonoPoll;
-
         public FormMain(bool bShowSniffer)
 		{
 			//
@@ -155,11 +150,12 @@ namespace EasyMonitor
             // Byte 0 marks that no manufacturer is synchronized yet.
             this.labelManuSyn.Tag = (byte)0; // Manu == 0
 
+            // Mono's SerialPort raises no DataReceived: there the port is polled on the UI thread
             if (Type.GetType("Mono.Runtime") != null)
             {
                 SerialDataReceivedEventArgs chars = (SerialDataReceivedEventArgs)Activator.CreateInstance(typeof(SerialDataReceivedEventArgs),
                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { SerialData.Chars }, null);
-                timerMonoPoll = new System.Windows.Forms.Timer(this.components);
+                System.Windows.Forms.Timer timerMonoPoll = new System.Windows.Forms.Timer(this.components);
                 timerMonoPoll.Interval = 5;
                 timerMonoPoll.Tick += delegate
                 {
