@@ -166,15 +166,24 @@ namespace EasyMonitor
                 };
                 timerMonoPoll.Start();
 
-                // Mono's DataGrid misses rows that come into a list that was empty: have it rebuild its rows
-                foreach (DataView dv in new DataView[] { dataViewParams, dataViewAddr })
+                // Mono's DataGrid misses rows that come into a list that was empty: have it rebuild its rows.
+                // Setting its CurrentCell then throws and leaves the setter's re-entry guard set, so that no click
+                // or key moves the current cell any more: clear the guard.
+                System.Reflection.FieldInfo settingCurrentCell = typeof(DataGrid).GetField("setting_current_cell",
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                foreach (DataGrid dg in new DataGrid[] { dataGridParam, dataGridAddr })
                 {
-                    DataView view = dv;
+                    DataGrid grid = dg;
+                    DataView view = (DataView)grid.DataSource;
                     view.ListChanged += delegate(object sender, ListChangedEventArgs e)
                     {
                         if (IsHandleCreated && (e.ListChangedType == ListChangedType.Reset || e.ListChangedType == ListChangedType.ItemAdded))
                         {
-                            BeginInvoke((MethodInvoker)delegate { ((CurrencyManager)BindingContext[view]).Refresh(); });
+                            BeginInvoke((MethodInvoker)delegate
+                            {
+                                ((CurrencyManager)BindingContext[view]).Refresh();
+                                settingCurrentCell.SetValue(grid, false);
+                            });
                         }
                     };
                 }

@@ -12,6 +12,7 @@ namespace EasyMonitor.Tests
         private static string[] Search(MainWindow w)
         {
             w.Get<TabControl>("tabMain").SelectedIndex = 2;
+            w.Get<DataGrid>("dataGridAddr").Focus();
             w.Click("btnSearchSlaves");
             w.WaitIdle(60000);
             return w.Get<SMIData>("smiData").Addr.Select("", "Slave, ID").Cast<SMIData.AddrRow>()
@@ -54,8 +55,7 @@ namespace EasyMonitor.Tests
                 using (MainWindow w = new MainWindow("2:1:0x00012345:1", "3:2:0x00054321:2"))
                 {
                     Search(w);
-                    SMIData.AddrRow row = (SMIData.AddrRow)w.Get<SMIData>("smiData").Addr.Select("Slave=2")[0];
-                    row["Slave"] = (byte)7;
+                    w.Type("dataGridAddr", 1, 3, "7");
                     w.Click("btnSendSlaveAddresses");
                     w.WaitIdle();
                     Assert.Equal(new[] { "12345/2/1/1/", "54321/3/2/7/" }, Search(w));

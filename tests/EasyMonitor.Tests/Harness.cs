@@ -185,6 +185,23 @@ namespace EasyMonitor.Tests
                 ((CheckBox)c).Checked = Array.IndexOf(slaves, int.Parse(c.Text)) >= 0;
         }
 
+        /// <summary>Clicks the grid's cell as a user does, types the text and presses Enter for the next row.</summary>
+        public void Type(string grid, int row, int column, string text)
+        {
+            DataGrid dg = Get<DataGrid>(grid);
+            System.Drawing.Rectangle r = dg.GetCellBounds(row, column);
+            Ui.Call(dg, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, r.X + 2, r.Y + 2, 0));
+            TextBox tb = ((DataGridTextBoxColumn)dg.TableStyles[0].GridColumnStyles[column]).TextBox;
+            // each key as the message loop hands it on: to PreProcessMessage, else to the window
+            foreach (Message key in text.Select(c => Message.Create(tb.Handle, 0x0102, (IntPtr)c, IntPtr.Zero))
+                .Concat(new[] { Message.Create(tb.Handle, 0x0100, (IntPtr)Keys.Enter, IntPtr.Zero) }))
+            {
+                Message m = key;
+                if (!tb.PreProcessMessage(ref m))
+                    Ui.Call(tb, "WndProc", m);
+            }
+        }
+
         /// <summary>Waits until every request has been sent and answered.</summary>
         public void WaitIdle(int ms = 10000)
         {

@@ -23,6 +23,7 @@ namespace EasyMonitor.Tests
             MainWindow w = new MainWindow("2:1:0x00012345:1");
             w.Select(0, 1);
             w.Get<TabControl>("tabMain").SelectedIndex = 1;
+            w.Get<DataGrid>("dataGridParam").Focus();
             w.WaitIdle();
             return w;
         }
@@ -54,17 +55,20 @@ namespace EasyMonitor.Tests
                     DataView dv = w.Get<DataView>("dataViewParams");
                     SMIData.ParamsRow laufzeit = (SMIData.ParamsRow)dv[0].Row;
                     SMIData.ParamsRow drehrichtung = (SMIData.ParamsRow)dv[1].Row;
-                    laufzeit.Wert = 0x1234;
                     // one byte on the wire: the motor keeps 0xff
                     drehrichtung.Wert = 0x1ff;
+                    w.Type("dataGridParam", 0, 2, "123");
+                    Assert.Equal("0123", Shown(w)[0]);
                     w.Click("btnSendParams");
                     w.WaitIdle();
+                    Assert.Contains("Slave 1 [PAR_ADR (10)] [Wert zum schreiben (0123)] | ACK", w.Log);
+                    Assert.Contains("Slave 1 [Wert zum Lesen (4010)] | STX [Wert zum Lesen (0123)]", w.Log);
                     Assert.Equal(DataRowState.Unchanged, laufzeit.RowState);
                     Assert.Equal("", laufzeit.GetColumnError("Wert"));
                     Assert.Equal("Der Wert 1ffh wurde nicht übernommen.", drehrichtung.GetColumnError("Wert"));
                     w.Click("btnReadParams");
                     w.WaitIdle();
-                    Assert.Equal(new[] { "1234", "ff" }, Shown(w).Take(2).ToArray());
+                    Assert.Equal(new[] { "0123", "ff" }, Shown(w).Take(2).ToArray());
                 }
             });
         }
