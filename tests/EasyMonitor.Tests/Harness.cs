@@ -22,6 +22,9 @@ namespace EasyMonitor.Tests
 
         static Ui()
         {
+            // Mono's file dialog falls back to the desktop folder when the folder it remembers is gone,
+            // and asks with a message box when that is missing too.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify));
             Thread t = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); });
             t.IsBackground = true;
             t.SetApartmentState(ApartmentState.STA);
