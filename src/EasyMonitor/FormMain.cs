@@ -1596,6 +1596,10 @@ namespace EasyMonitor
 				{
 					e.Cancel = true;
 				}
+				catch (OverflowException)
+				{
+					e.Cancel = true;
+				}
 			}
 			if (e.Cancel)
 			{
@@ -1630,7 +1634,7 @@ namespace EasyMonitor
 			}
 			// A dot under a culture with a comma decimal would be read as a group separator. For
 			// example, "12.5" would become 125, so it is rejected.
-			if (tb.Text.IndexOf('.') != -1 &&  NumberFormatInfo.CurrentInfo.NumberDecimalSeparator != ".")
+			if (tb.Text.IndexOf('.') != -1 &&  Thread.CurrentThread.CurrentUICulture.NumberFormat.NumberDecimalSeparator != ".")
 			{
 				e.Cancel = true;
 			}
@@ -2652,7 +2656,15 @@ namespace EasyMonitor
                 {
                     smiData.Addr.AddAddrRow(0, 0, sid.nManu, 0, "Suchmaske=0").AcceptChanges();
                     // next manufacturerid
-                    SearchIDs(sid.nManu+1);                    
+                    if (sid.nManu < 15)
+                    {
+                        SearchIDs(sid.nManu+1);
+                    }
+                    else
+                    {
+                        progressAddr.Value = 0;
+                        labelProgressAddr.Text = String.Empty;
+                    }
                     return true;
                 }
             }
@@ -3189,7 +3201,11 @@ namespace EasyMonitor
                 Array.Copy(this.serialRXBuff, nSerialRXBuffIndex, nByteRead, 0, nToRead);
                 this._formSniffer.AddSerialData(nByteRead);
             }
-            nSerialRXBuffIndex += nToRead;
+            // Bytes that arrive while no request is pending belong to no answer and are not kept.
+            if (msgQueue.Count > 0)
+            {
+                nSerialRXBuffIndex += nToRead;
+            }
         }
 
         private void serialPort_ErrorReceived(object sender, System.IO.Ports.SerialErrorReceivedEventArgs e)

@@ -69,6 +69,12 @@ namespace EasyMonitor
                 if (Settings.Default.Logging) 
                 {
                     OpenLog();
+                    // A file that cannot be opened ends the logging.
+                    if (_swLog == null)
+                    {
+                        Settings.Default.Logging = false;
+                        toolStripSplitButtonLog.Text = "Start file logging";
+                    }
                 }
             }
         }
@@ -328,6 +334,10 @@ namespace EasyMonitor
                 if (_swLog != null)
                 {//logging is enabled
                     toolStripSplitButtonLog.Text = "Stop file logging";
+                }
+                else
+                {
+                    Settings.Default.Logging = false;
                 }
             }
         }

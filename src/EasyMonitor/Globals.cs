@@ -69,9 +69,10 @@ namespace EasyMonitor
 			return key;
 		}
 
-		private static void FillManuTable(string strPath, SMIData.ManufacturersDataTable m)
+		private static string FillManuTable(string strPath, SMIData.ManufacturersDataTable m)
 		{
-			// Any error ends loading silently. Rows added before the error stay in the table.
+			// A line without a manufacturer number is skipped. A file error ends loading and is
+			// returned; rows added before it stay in the table.
 			try
 			{
 				ArrayList al = ReadCSV(Path.Combine(strPath, "Hersteller.csv"));
@@ -79,9 +80,8 @@ namespace EasyMonitor
 				byte nManu;
 				foreach (string[] sa in al)
 				{
-					if (sa.Length >= 2)
+					if (sa.Length >= 2 && Byte.TryParse(sa[0], System.Globalization.NumberStyles.Integer, Thread.CurrentThread.CurrentUICulture, out nManu))
 					{
-						nManu = Convert.ToByte(sa[0], Thread.CurrentThread.CurrentUICulture);
 						// Number 0 is skipped, because address 0 already stands for all
 						// manufacturers.
 						if (nManu != 0)
@@ -89,8 +89,11 @@ namespace EasyMonitor
 					}
 				}
 			}
-			catch
-			{ }
+			catch (Exception e)
+			{
+				return e.Message;
+			}
+			return null;
 		}
 
 		// Parst, erkennt as Hex
@@ -236,7 +239,7 @@ namespace EasyMonitor
 		public static string FillDataSet(string strPath, SMIData ds, out string[] saParamFiles)
 		{
 			ds.Clear();
-			Globals.FillManuTable(strPath, ds.Manufacturers);
+			string strManuError = Globals.FillManuTable(strPath, ds.Manufacturers);
 
 			string[] strFiles = null;
 			try
@@ -251,7 +254,7 @@ namespace EasyMonitor
 			// Indexed by manufacturer number, 1 to 15. A later file with the same number
 			// overwrites the slot.
 			saParamFiles = new string[16];
-			string strMessage = "";
+			string strMessage = strManuError == null ? "" : Environment.NewLine + strManuError;
 			foreach (string s in strFiles)
 			{
 				byte nManu = 0;

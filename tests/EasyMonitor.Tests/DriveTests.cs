@@ -115,7 +115,46 @@ namespace EasyMonitor.Tests
                     Ui.Call(w.Form, "Validate_Degree", tb, e);
                     Assert.True(e.Cancel);
                     Assert.True(shown);
+                    shown = false;
+                    Ui.OnDialog(Properties.Resources.WrongInput, f => { shown = true; f.DialogResult = DialogResult.OK; });
+                    tb.Text = "-1";
+                    e = new System.ComponentModel.CancelEventArgs();
+                    Ui.Call(w.Form, "Validate_Degree", tb, e);
+                    Assert.True(e.Cancel);
+                    Assert.True(shown);
                     tb.Text = "90";
+                }
+            });
+        }
+
+        [Fact]
+        public void PercentInputFollowsTheUICulture()
+        {
+            Ui.Run(() =>
+            {
+                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Globalization.CultureInfo uiCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+                try
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+                    using (MainWindow w = new MainWindow("2:1:0x00012345:1"))
+                    {
+                        TextBox tb = w.Get<TextBox>("tbTargetPos");
+                        Assert.Equal("50.00", tb.Text);
+                        bool shown = false;
+                        System.ComponentModel.CancelEventArgs e = new System.ComponentModel.CancelEventArgs();
+                        using (Ui.OnDialog(Properties.Resources.WrongInput, f => { shown = true; f.DialogResult = DialogResult.OK; }))
+                            Ui.Call(w.Form, "Validate_Percent", tb, e);
+                        tb.Text = "50";
+                        Assert.False(e.Cancel);
+                        Assert.False(shown);
+                    }
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = uiCulture;
                 }
             });
         }

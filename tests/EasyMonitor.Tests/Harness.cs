@@ -67,7 +67,7 @@ namespace EasyMonitor.Tests
         }
 
         /// <summary>Answers the next modal window with the given title: answer acts on it and closes it.</summary>
-        public static void OnDialog(string title, Action<Form> answer)
+        public static System.Windows.Forms.Timer OnDialog(string title, Action<Form> answer)
         {
             System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
             t.Interval = 50;
@@ -85,6 +85,7 @@ namespace EasyMonitor.Tests
                 }
             };
             t.Start();
+            return t;
         }
 
         /// <summary>Answers the next file dialog with the path, as a user types it and presses Save or Open.</summary>
